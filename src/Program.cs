@@ -65,50 +65,59 @@ namespace WorkflowConsoleApplication2
 
         public DataSet GetApproverTask(string username)
         {
-            DataView view = new DataView(ds.infoTab);
-            view.RowFilter = string.Format("[approver]='{0}' and [state] = 1", EscapeFilterValue(username));
+            lock (ds)
+            {
+                DataView view = new DataView(ds.infoTab);
+                view.RowFilter = string.Format("[approver]='{0}' and [state] = 1", EscapeFilterValue(username));
           
-            DataSet tempDs = new DataSet();
-            tempDs.Tables.Add(view.ToTable());
-            return tempDs;
+                DataSet tempDs = new DataSet();
+                tempDs.Tables.Add(view.ToTable());
+                return tempDs;
+            }
         }
 
         public DataSet GetProposerTask(string username)
         {
-            DataView view = new DataView(ds.infoTab);
-            view.RowFilter = string.Format("[proposer]='{0}'", EscapeFilterValue(username));
+            lock (ds)
+            {
+                DataView view = new DataView(ds.infoTab);
+                view.RowFilter = string.Format("[proposer]='{0}'", EscapeFilterValue(username));
          
-            DataSet tempDs = new DataSet();
-            tempDs.Tables.Add(view.ToTable());
-            return tempDs;
+                DataSet tempDs = new DataSet();
+                tempDs.Tables.Add(view.ToTable());
+                return tempDs;
+            }
         }
 
         public void Notify(dataform df)
         {
-            DataView view = new DataView(ds.infoTab);
-            view.RowFilter = string.Format("[guid]='{0}'", df.guid);
-            switch (df.state)
+            lock (ds)
             {
-                case 1:
-                    DataSet1.infoTabRow row = ds.infoTab.NewinfoTabRow();
-                    row.guid = df.guid;
-                    row.approver = df.approver;
-                    row.content = df.content;
-                    row.proposer = df.proposer;
-                    row.result = df.result;
-                    row.state = df.state;
-                    ds.infoTab.Rows.Add(row);
-                    break;
-                case 2:
-                    ((DataSet1.infoTabRow)view[0].Row).state = df.state;
-                    ((DataSet1.infoTabRow)view[0].Row).result = df.result;
-                    break;
-                case 3:
-                    ((DataSet1.infoTabRow)view[0].Row).state = df.state;
-                    break;
-                default: break;
-            }
+                DataView view = new DataView(ds.infoTab);
+                view.RowFilter = string.Format("[guid]='{0}'", df.guid);
+                switch (df.state)
+                {
+                    case 1:
+                        DataSet1.infoTabRow row = ds.infoTab.NewinfoTabRow();
+                        row.guid = df.guid;
+                        row.approver = df.approver;
+                        row.content = df.content;
+                        row.proposer = df.proposer;
+                        row.result = df.result;
+                        row.state = df.state;
+                        ds.infoTab.Rows.Add(row);
+                        break;
+                    case 2:
+                        ((DataSet1.infoTabRow)view[0].Row).state = df.state;
+                        ((DataSet1.infoTabRow)view[0].Row).result = df.result;
+                        break;
+                    case 3:
+                        ((DataSet1.infoTabRow)view[0].Row).state = df.state;
+                        break;
+                    default: break;
+                }
           
+            }
         }
     }
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using WorkflowConsoleApplication2;
 using Xunit;
 
@@ -75,6 +76,12 @@ namespace WorkflowConsoleApplication2.Tests
             DataRow second = Until(() => client.GetApproverTask("approver2"), r => r.Length == 1).Single();
             Assert.Equal(new object[] { "请假", 1, "" }, new[] { first["content"], first["state"], first["result"] });
             Assert.Equal(new object[] { "报销", 1 }, new[] { second["content"], second["state"] });
+
+            //各工作流线程与服务线程同时读写同一张表：不丢行、不出错
+            exchangeEvent service = new exchangeEvent(new DataSet1());
+            Task crowd = Task.Run(() => Parallel.For(0, 1000, i => { service.Notify(new dataform { guid = i.ToString(), approver = "crowd", state = 1 }); service.GetApproverTask("crowd"); }));
+            Assert.True(crowd.Wait(TimeSpan.FromSeconds(60)), "并发读写卡死");
+            Assert.Equal(1000, service.GetApproverTask("crowd").Tables[0].Rows.Count);
         }
 
         [Fact]
