@@ -42,9 +42,9 @@ namespace WorkflowConsoleApplication2
     class exchangeEvent : IExternalEvent
     {
         private  DataSet1 ds;
-        public exchangeEvent(DataSet1 v)
+        public exchangeEvent(DataSet1 ds)
         {
-            ds = v;
+            this.ds = ds;
         }
         public event EventHandler<NextStepEventArgs> ApproveEvent;
 

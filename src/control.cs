@@ -12,11 +12,11 @@ namespace WorkflowConsoleApplication2
     class control : Icontrol
     {
         WorkflowRuntime workflowRuntime;
-        exchangeEvent obj;
-        public control(WorkflowRuntime r, exchangeEvent o)
+        exchangeEvent service;
+        public control(WorkflowRuntime workflowRuntime, exchangeEvent service)
         {
-            workflowRuntime = r;
-            obj = o;
+            this.workflowRuntime = workflowRuntime;
+            this.service = service;
         }
 
         //开启工作流
@@ -38,17 +38,17 @@ namespace WorkflowConsoleApplication2
         //用户选择决议接口
         public void Approve(string guid, string result)
         {
-            obj.Approve(guid, result);
+            service.Approve(guid, result);
         }
 
         public System.Data.DataSet GetApproverTask(string username)
         {
-            return obj.GetApproverTask(username);
+            return service.GetApproverTask(username);
         }
 
         public System.Data.DataSet GetProposerTask(string username)
         {
-            return obj.GetProposerTask(username);
+            return service.GetProposerTask(username);
         }
     }
 
